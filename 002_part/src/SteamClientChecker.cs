@@ -1,0 +1,23 @@
+/*
+ * Reports whether any process named Steam is running, and returns false with a warning if the
+ * process list cannot be read.
+ */
+using UnityEngine;
+using System.Diagnostics;
+
+public class SteamClientChecker : MonoBehaviour
+{
+    public bool IsSteamClientRunning()
+    {
+        try
+        {
+            Process[] processes = Process.GetProcessesByName("Steam");
+            return processes.Length > 0;
+        }
+        catch (System.Exception e)
+        {
+            Debug.LogWarning("Failed to check Steam client: " + e.Message);
+            return false;
+        }
+    }
+}

@@ -1,0 +1,6 @@
+[System.Serializable]
+public class TransactionResponse
+{
+    public bool success;
+    public TransactionEntry[] transactions;
+}
