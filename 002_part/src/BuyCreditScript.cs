@@ -8,22 +8,6 @@ using UnityEngine.Networking;
 using UnityEngine.UI;
 using TMPro;
 
-[Serializable]
-public class TransactionEntry
-{
-    public string date;
-    public int pack_usd;
-    public int credits;
-    public string session_id;
-}
-
-[Serializable]
-public class TransactionResponse
-{
-    public bool success;
-    public List<TransactionEntry> transactions;
-}
-
 public class BuyCreditScript : MonoBehaviour
 {
     [Header("Dependencies")]

@@ -9,6 +9,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Diagnostics;
+using Debug = UnityEngine.Debug;
 using System.IO;
 using UnityEngine;
 
