@@ -23,7 +23,7 @@ public class ScriptTests : SceneTest
         Frames(0.1f);
         Assert.Equal("first", tips.tipsText.text);
         Assert.InRange(tips.canvasGroup.alpha, 0.1f, 0.9f);
-        Assert.True(tips.tipsText.rectTransform.anchoredPosition.y > 0);
+        Assert.True(tips.tipsText.rectTransform.anchoredPosition.y < 0);
         Frames(0.7f);
         Assert.Equal("first", tips.tipsText.text);
         Frames(0.5f);

@@ -173,6 +173,12 @@ public class ServerJobTests : ServerTest
         Player.Click(rows[0].Find("ClaimButton").GetComponent<Button>());
         Until(() => earn.txtCredit.text == "Credit: 700");
         Assert.Equal(new[] { rows[1], rows[2] }, Rows(earn.tasksContentParent));
+
+        Environment.SetEnvironmentVariable("UNITY_WEB_ORIGIN", "http://127.0.0.1:" + FreePort());
+        page.SetActive(false);
+        page.SetActive(true);
+        Assert.True(earn.loadingOverlay.activeSelf);
+        Until(() => !earn.loadingOverlay.activeSelf);
         UnityEngine.Object.Destroy(task);
     }
 

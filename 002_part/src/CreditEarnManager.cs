@@ -52,11 +52,12 @@ public class CreditEarnManager : MonoBehaviour
         if (steamManager == null)
         {
             Debug.LogError("SteamManager reference missing!");
+            if (loadingOverlay != null) loadingOverlay.SetActive(false);
             yield break;
         }
 
         string steamID = steamManager.CurrentSteamID;
-        if (string.IsNullOrEmpty(steamID)) { Debug.LogError("SteamID empty!"); yield break; }
+        if (string.IsNullOrEmpty(steamID)) { Debug.LogError("SteamID empty!"); if (loadingOverlay != null) loadingOverlay.SetActive(false); yield break; }
 
         WWWForm form = new WWWForm();
         form.AddField("steam_id", steamID);
@@ -68,6 +69,7 @@ public class CreditEarnManager : MonoBehaviour
             if (www.result != UnityWebRequest.Result.Success)
             {
                 Debug.LogError("Task load failed: " + www.error);
+                if (loadingOverlay != null) loadingOverlay.SetActive(false);
                 yield break;
             }
 
@@ -76,11 +78,12 @@ public class CreditEarnManager : MonoBehaviour
 
             JObject json;
             try { json = JObject.Parse(jsonResponse); }
-            catch { Debug.LogError("Failed to parse tasks JSON."); yield break; }
+            catch { Debug.LogError("Failed to parse tasks JSON."); if (loadingOverlay != null) loadingOverlay.SetActive(false); yield break; }
 
             if (json["success"]?.Value<bool>() != true)
             {
                 Debug.LogWarning("Server returned error: " + json["message"]?.ToString());
+                if (loadingOverlay != null) loadingOverlay.SetActive(false);
                 yield break;
             }
 

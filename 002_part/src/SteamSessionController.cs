@@ -37,6 +37,7 @@ public class SteamSessionController : MonoBehaviour
             CreateNoWindow = true
         };
 
+        steamProcess?.Dispose();
         steamProcess = Process.Start(start);
         Debug.Log($"Started Steam session for AppID {appId}");
     }
@@ -57,6 +58,7 @@ public class SteamSessionController : MonoBehaviour
             }
         }
 
+        steamProcess?.Dispose();
         steamProcess = null;
         Debug.Log("Steam session stopped.");
     }

@@ -61,8 +61,8 @@ public class TipsRotator : MonoBehaviour
     private IEnumerator FadeAndMove(float startAlpha, float endAlpha, float moveAmount, bool movingUp)
     {
         float t = 0f;
-        Vector2 startPos = originalPos;
-        Vector2 endPos = originalPos + (movingUp ? Vector2.up : Vector2.down) * moveAmount;
+        Vector2 startPos = movingUp ? originalPos + Vector2.down * moveAmount : originalPos;
+        Vector2 endPos = movingUp ? originalPos : originalPos + Vector2.down * moveAmount;
 
         while (t < fadeDuration)
         {
@@ -77,6 +77,11 @@ public class TipsRotator : MonoBehaviour
 
         canvasGroup.alpha = endAlpha;
         tipsText.rectTransform.anchoredPosition = originalPos;
+    }
+
+    void OnDisable()
+    {
+        if (tipsRunning) tipsText.rectTransform.anchoredPosition = originalPos;
     }
 
     public void StopTips()

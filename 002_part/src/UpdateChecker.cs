@@ -26,7 +26,7 @@ public class UpdateChecker : MonoBehaviour
 
     private IEnumerator CheckForUpdate()
     {
-        UnityWebRequest www = UnityWebRequest.Get(versionFileURL);
+        using UnityWebRequest www = UnityWebRequest.Get(versionFileURL);
         yield return www.SendWebRequest();
 
         if (www.result != UnityWebRequest.Result.Success)
