@@ -1,7 +1,7 @@
 /*
  * Stand-in for the Unity engine's objects (the engine can't be had here and is not rebuilt):
  * GameObject, Component, Transform, MonoBehaviour and coroutines, with only the members that
- * 002_part's scripts call. Player.cs drives them frame by frame.
+ * the launcher's scripts call. Player.cs drives them frame by frame.
  */
 using System;
 using System.Collections;

@@ -1,6 +1,6 @@
 /*
  * Stand-in for Unity UI, its event system and TextMesh Pro (the engine can't be had here and is
- * not rebuilt), with only the members that 002_part's scripts call.
+ * not rebuilt), with only the members that the launcher's scripts call.
  */
 using System;
 using System.Collections.Generic;
