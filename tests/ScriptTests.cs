@@ -5,7 +5,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// L13 to L18: the small UI behaviours, each in a scene of its own.
+// The small UI behaviours, each in a scene of its own.
 public class ScriptTests : SceneTest
 {
     [Fact]

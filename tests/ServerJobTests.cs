@@ -5,7 +5,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// L1 to L8: the scripts that talk to the launcher's server, against its replacement.
+// The scripts that talk to the launcher's server, against its replacement.
 public class ServerJobTests : ServerTest
 {
     SteamManager SteamManager(UserManager users = null)

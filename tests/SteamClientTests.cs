@@ -5,7 +5,7 @@ using System.Threading;
 using Microsoft.Win32;
 using Xunit;
 
-// L9 to L12: the Steam session and the checks of the local Steam client.
+// The Steam session and the checks of the local Steam client.
 public class SteamClientTests : SceneTest
 {
     static string TempFolder()

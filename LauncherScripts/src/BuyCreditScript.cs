@@ -111,12 +111,10 @@ public class BuyCreditScript : MonoBehaviour
                 yield break;
             }
 
-            string jsonText = www.downloadHandler.text;
-
             TransactionResponse response;
             try
             {
-                response = JsonConvert.DeserializeObject<TransactionResponse>(jsonText);
+                response = JsonConvert.DeserializeObject<TransactionResponse>(www.downloadHandler.text);
             }
             catch
             {

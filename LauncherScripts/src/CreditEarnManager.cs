@@ -150,9 +150,7 @@ public class CreditEarnManager : MonoBehaviour
 
                 if (claimButton)
                 {
-                    int taskIDCopy = taskID;
-                    int appIDCopy = appID;
-                    claimButton.onClick.AddListener(() => StartCoroutine(ClaimTask(taskIDCopy, appIDCopy, claimButton, taskGO)));
+                    claimButton.onClick.AddListener(() => StartCoroutine(ClaimTask(taskID, appID, claimButton, taskGO)));
                 }
             }
 
@@ -184,8 +182,7 @@ public class CreditEarnManager : MonoBehaviour
                 yield break;
             }
 
-            string jsonText = www.downloadHandler.text;
-            try { claimJson = JObject.Parse(jsonText); }
+            try { claimJson = JObject.Parse(www.downloadHandler.text); }
             catch
             {
                 Debug.LogError("Failed to parse claim JSON.");

@@ -58,7 +58,7 @@ public class ProfileManager : MonoBehaviour
         if (steamManager.privateProfileNote != null)
         {
           
-            token.text = steamManager.userToken; ;
+            token.text = steamManager.userToken;
 
         }
 

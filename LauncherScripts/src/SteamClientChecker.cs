@@ -12,8 +12,7 @@ public class SteamClientChecker : MonoBehaviour
     {
         try
         {
-            Process[] processes = Process.GetProcessesByName("Steam");
-            return processes.Length > 0;
+            return Process.GetProcessesByName("Steam").Length > 0;
         }
         catch (System.Exception e)
         {

@@ -45,9 +45,7 @@ public class UpdateChecker : MonoBehaviour
 
     private bool IsNewerVersion(string serverVersion, string localVersion)
     {
-        Version s = new Version(serverVersion);
-        Version l = new Version(localVersion);
-        return s > l;
+        return new Version(serverVersion) > new Version(localVersion);
     }
 
     private void ShowUpdatePopup(string downloadUrl, string newVersion)
